@@ -2,7 +2,6 @@ namespace Privolix.SharePoint.Taxomatic
 {
     using Microsoft.SharePoint.WebControls;
     using Privolix.SharePoint.Common;
-    using Privolix.SharePoint.Common.DTO;
     using Privolix.SharePoint.Common.HttpHandler;
     using Privolix.SharePoint.Taxomatic.DTO;
     using Privolix.SharePoint.Taxomatic.Service;

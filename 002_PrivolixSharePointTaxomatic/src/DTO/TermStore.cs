@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Runtime.Serialization;
 
 namespace Privolix.SharePoint.Taxomatic.DTO
@@ -17,7 +18,13 @@ namespace Privolix.SharePoint.Taxomatic.DTO
         public string Name = string.Empty;
 
         [DataMember]
-        public List<TaxonomyGroup> Groups = new List<TaxonomyGroup>();
+        public int WorkingLanguage = 1033;
+
+        [DataMember]
+        public List<int> Languages = new List<int>();
+
+        [DataMember]
+        public List<TaxonomyGroup> TaxonomyGroups = new List<TaxonomyGroup>();
 
         public TermStore()
         {
@@ -32,6 +39,12 @@ namespace Privolix.SharePoint.Taxomatic.DTO
 
         [DataMember]
         public string Name = string.Empty;
+
+        [DataMember]
+        public DateTime CreatedDate;
+
+        [DataMember]
+        public string Description = string.Empty;
 
         [DataMember]
         public List<Termset> Termsets = new List<Termset>();
@@ -52,7 +65,22 @@ namespace Privolix.SharePoint.Taxomatic.DTO
         public string Name = string.Empty;
 
         [DataMember]
-        public List<Term> Terms = new List<Term>();
+        public string Description = string.Empty;
+
+        [DataMember]
+        public DateTime CreatedDate;
+
+        [DataMember]
+        public bool IsAvailableForTagging = true;
+
+        [DataMember]
+        public bool IsOpenForTermCreation;
+
+        [DataMember]
+        public DateTime LastModifiedDate;
+
+        [DataMember]
+        public Collection<Term> Terms = new Collection<Term>();
         public Termset()
         {
        
@@ -73,7 +101,43 @@ namespace Privolix.SharePoint.Taxomatic.DTO
         /// null.
         /// </summary>
         [DataMember]
-        public List<Term> Terms = new List<Term>();
+        public Collection<Term> Terms = new Collection<Term>();
+
+        [DataMember]
+        public bool IsAvailableForTagging = true;
+
+        [DataMember]
+        public bool IsDeprecated;
+
+        [DataMember]
+        public bool IsKeyword;
+
+        [DataMember]
+        public bool IsReused;
+
+        [DataMember]
+        public bool IsRoot;
+
+        [DataMember]
+        public bool IsSourceTerm;
+
+        [DataMember]
+        public List<Label> Labels = new List<Label>();
+
+        [DataMember]
+        public string Owner = string.Empty;
+
+        [DataMember]
+        public string Description = string.Empty;
+
+        [DataMember]
+        public string DefaultLabel = string.Empty;
+
+        [DataMember]
+        public DateTime LastModifiedDate;
+
+        [DataMember]
+        public Term SourceTerm;
         public Term()
         {
        

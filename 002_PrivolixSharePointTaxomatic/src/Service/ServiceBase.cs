@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Net;
@@ -6,10 +7,11 @@ using System.ServiceModel.Web;
 using System.IO;
 using Privolix.SharePoint.Taxomatic.DTO;
 using System.Runtime.Serialization.Json;
-using Privolix.SharePoint.Taxomatic.Helper;
 using System.Reflection;
+using System.Xml;
+using System.Xml.Serialization;
 
-namespace Privolix.SharePoint.Taxomatic.Service
+namespace Privolix.SharePoint.Common
 {
     public class ServiceBase
     {
@@ -103,12 +105,12 @@ namespace Privolix.SharePoint.Taxomatic.Service
             return requestObject;
         }
 
-        internal string JSONSerializeObject(object response)
+        internal string JSONSerializeObject(object response, IEnumerable<Type> knownTypes = null)
         {
             string json = string.Empty;
 
             //Serialize to JSON
-            DataContractJsonSerializer serializer = new DataContractJsonSerializer(response.GetType());
+            DataContractJsonSerializer serializer = new DataContractJsonSerializer(response.GetType(), knownTypes);
 
             using (MemoryStream memoryStream = new MemoryStream())
             {
@@ -135,6 +137,29 @@ namespace Privolix.SharePoint.Taxomatic.Service
             }
 
             return requestObject;
+        }
+        #endregion
+
+        #region "XML Helpers"
+        public string XMLSerialize(object value)
+        {
+            using (MemoryStream memoryStream = new MemoryStream())
+            {
+                using (XmlWriter writer = XmlWriter.Create(memoryStream, new XmlWriterSettings { Encoding = new UTF8Encoding(false), Indent = true }))
+                {
+                    new XmlSerializer(value.GetType()).Serialize(writer, value);
+                }
+
+                return Encoding.UTF8.GetString(memoryStream.ToArray());
+            }
+        }
+
+        public T XMLDeSerialize<T>(string xml)
+        {
+            using (StringReader reader = new StringReader(xml))
+            {
+                return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
+            }
         }
         #endregion
     }

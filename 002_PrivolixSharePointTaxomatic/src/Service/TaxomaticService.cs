@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using Microsoft.SharePoint;
 using System.ServiceModel.Activation;
 using Privolix.SharePoint.Taxomatic.DTO;
@@ -62,7 +63,7 @@ namespace Privolix.SharePoint.Taxomatic.Service
                                 }
                                 grp.Termsets.Add(term_set);
                             }
-                            termstore.Groups.Add(grp);
+                            termstore.TaxonomyGroups.Add(grp);
                         }
                         ListTermstore.Add(termstore);
                     }
@@ -89,9 +90,9 @@ namespace Privolix.SharePoint.Taxomatic.Service
         /// <summary>
         /// Depth-first copy of a term collection; recursion depth equals the deepest term nesting.
         /// </summary>
-        private List<DTO.Term> TraverseTermSet(TermCollection tc)
+        private Collection<DTO.Term> TraverseTermSet(TermCollection tc)
         {
-                List<DTO.Term> list = new List<DTO.Term>();
+                Collection<DTO.Term> list = new Collection<DTO.Term>();
                 DTO.Term t = null;
                 foreach (Microsoft.SharePoint.Taxonomy.Term term in tc)
                 {
