@@ -13,5 +13,14 @@ namespace Privolix.SharePoint.Taxomatic.Service {
         {
             return base.CreateServiceHost(serviceType, new Uri[] { });
         }
+
+        /// <summary>
+        /// Mono's ServiceHostFactory does not implement this overload: the service type is
+        /// resolved here and handed to the override above.
+        /// </summary>
+        public override ServiceHostBase CreateServiceHost(string constructorString, Uri[] baseAddresses)
+        {
+            return this.CreateServiceHost(Type.GetType(constructorString, true), baseAddresses);
+        }
     }
 }
