@@ -857,6 +857,7 @@ namespace Privolix.SharePoint.Taxomatic.Service
               if (null == parTerm.Terms.FirstOrDefault(t => t.Id == term.Id))
               {
                 parTerm.ReuseTerm(foundTerm, true);
+                locatedStore.CommitAll();
               }
             }
           }
