@@ -36,9 +36,9 @@ namespace Taxomatic.Tests
             }
         }
 
-        private string Import()
+        private string Import(string keys = "y")
         {
-            return this.Run("y", "mode:import url:" + TestFarm.SiteUrl + " input:" + TestFarm.WriteTemp(TestFarm.Taxonomy, ".xml"));
+            return this.Run(keys, "mode:import url:" + TestFarm.SiteUrl + " input:" + TestFarm.WriteTemp(TestFarm.Taxonomy, ".xml"));
         }
 
         [Fact]
@@ -93,7 +93,7 @@ namespace Taxomatic.Tests
         [Fact]
         public void AbortAndErrorsArePrinted()
         {
-            Assert.Contains("Aborted!", this.Run("n", "mode:import url:" + TestFarm.SiteUrl + " input:" + TestFarm.WriteTemp(TestFarm.Taxonomy, ".xml")));
+            Assert.Contains("Aborted!", this.Import("n"));
             Assert.Empty(TestFarm.Terms(this.farm, "Mitte"));
             Assert.Contains("Input file missing", this.Run(string.Empty, "mode:import url:" + TestFarm.SiteUrl));
             Assert.Contains("FileNotFoundException", this.Run("y", "mode:sync url:http://unknown"));
