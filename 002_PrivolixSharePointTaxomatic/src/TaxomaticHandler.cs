@@ -179,6 +179,11 @@ namespace Privolix.SharePoint.Taxomatic
                     {
                         File.Delete(tempFile);
                     }
+
+                    if (File.Exists(convertedFilePath))
+                    {
+                        File.Delete(convertedFilePath);
+                    }
                 }
                 catch
                 {

@@ -48,10 +48,11 @@ namespace Taxomatic.Tests
         [Fact]
         public void ImportUpdatesAnExistingTermRatherThanDuplicatingIt()
         {
-            this.Import(TestFarm.Taxonomy);
+            string taxonomy = TestFarm.Taxonomy.Replace("<Name>Mitte</Name>", "<Name>Mitte</Name><IsAvailableForTagging>false</IsAvailableForTagging>");
+            this.Import(taxonomy);
 
-            Assert.True(this.Import(TestFarm.Taxonomy.Replace("Deutschland", "Allemagne")));
-
+            Assert.True(this.Import(taxonomy.Replace("Deutschland", "Allemagne")));
+            Assert.Empty(this.errors);
             Assert.Contains("Term 'Germany' already exists, attempting to overwrite", this.log);
             XElement germany = this.TermsWithId("33333333-0000-0000-0000-000000000001").Single();
             Assert.Equal(new[] { "Germany", "Deutschland", "Allemagne" }, germany.Elements("Label").Select(l => (string)l.Attribute("Value")));

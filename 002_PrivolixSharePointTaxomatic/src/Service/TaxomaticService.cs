@@ -32,10 +32,8 @@ namespace Privolix.SharePoint.Taxomatic.Service
 
             try
             {
+                // The context site belongs to the request, so it is not disposed here.
                 SPSite site = SPContext.Current.Site;
-                // Disposing the context site ends the current request's site object, so later use
-                // of SPContext.Current.Site in this request sees a disposed object.
-                using (site)
                 {
                     TaxonomySession session = new TaxonomySession(site);
                     TermStoreCollection termStoreCollection = session.TermStores;

@@ -77,7 +77,10 @@ namespace Privolix.SharePoint.Taxomatic.Service
       TaxonomySession session = new TaxonomySession(context);
       Microsoft.SharePoint.Taxonomy.Term term = session.GetTerm(new System.Guid(termId));
 
-      result = ConvertToDTO(term, 0);
+      if (null != term)
+      {
+        result = ConvertToDTO(term, 0);
+      }
 
       return result;
     }
@@ -362,7 +365,7 @@ namespace Privolix.SharePoint.Taxomatic.Service
         }
       }//end site
 
-      return result;
+      return result && errorLog.Count == 0;
     }
 
 
@@ -489,7 +492,7 @@ namespace Privolix.SharePoint.Taxomatic.Service
         errorLog.Add(ex.ToString() ?? "");
       }
 
-      return result;
+      return result && errorLog.Count == 0;
     }
 
     #region Private Implementations
@@ -823,10 +826,9 @@ namespace Privolix.SharePoint.Taxomatic.Service
             // The child is looked up across the whole store by Id, not just under this parent, so
             // a term that already exists elsewhere is found here.
             foundTerm = locatedStore.GetTerm(term.Id);
-            // An existing term that is available for tagging is linked under this parent by reuse.
-            // A missing term, or one not available for tagging, goes through CreateTerm with the
-            // exported Id.
-            if (null == foundTerm || !foundTerm.IsAvailableForTagging)
+            // An existing term is linked under this parent by reuse. A missing term goes through
+            // CreateTerm with the exported Id.
+            if (null == foundTerm)
             {
               foundTerm = parTerm.CreateTerm(term.Name, store.WorkingLanguage, term.Id);
               foundTerm.IsAvailableForTagging = term.IsAvailableForTagging;
@@ -876,8 +878,7 @@ namespace Privolix.SharePoint.Taxomatic.Service
       }
       catch (Exception ex)
       {
-        // Child failures go only to errorLog. They leave the progress log and the caller's result
-        // untouched, so the import can still return true.
+        // Child failures go only to errorLog, which the callers check before they return.
         errorLog.Add(ex.ToString() ?? "");
       }
     }
