@@ -217,9 +217,9 @@ namespace Taxomatic.Console
             var messages = new System.Collections.Generic.List<string>();
 
             var th = new TaxonomyHelper();
-            // Only the errors list is shown to the operator; anything ImportTaxonomy2 adds to
+            // Only the errors list is shown to the operator; anything ImportTaxonomy adds to
             // messages is not printed.
-            th.ImportTaxonomy2(inputfile, ref messages, ref errors, siteUrl);
+            th.ImportTaxonomy(inputfile, ref messages, ref errors, siteUrl);
             foreach (var error in errors)
             {
                 Console.WriteLine(error);

@@ -21,7 +21,7 @@ namespace Taxomatic.Tests
 
         private bool Import(string taxonomy)
         {
-            return new TaxonomyHelper().ImportTaxonomy2(TestFarm.WriteTemp(taxonomy, ".xml"), ref this.log, ref this.errors, TestFarm.SiteUrl);
+            return new TaxonomyHelper().ImportTaxonomy(TestFarm.WriteTemp(taxonomy, ".xml"), ref this.log, ref this.errors, TestFarm.SiteUrl);
         }
 
         private XElement[] TermsWithId(string id)

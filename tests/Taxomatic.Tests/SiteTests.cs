@@ -33,7 +33,7 @@ namespace Taxomatic.Tests
         {
             var log = new List<string>();
             var errors = new List<string>();
-            new TaxonomyHelper().ImportTaxonomy2(TestFarm.WriteTemp(TestFarm.Taxonomy, ".xml"), ref log, ref errors, Url);
+            new TaxonomyHelper().ImportTaxonomy(TestFarm.WriteTemp(TestFarm.Taxonomy, ".xml"), ref log, ref errors, Url);
 
             var info = new ProcessStartInfo("bash", Path.Combine(TestFarm.Root, "stubs", "site", "start")) { UseShellExecute = false };
             info.EnvironmentVariables["PORT"] = "8095";

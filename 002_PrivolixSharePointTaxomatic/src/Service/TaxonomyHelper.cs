@@ -234,7 +234,7 @@ namespace Privolix.SharePoint.Taxomatic.Service
     /// Imports the taxonomy.
     /// </summary>
     /// <param name="xmlFileName">The XML file name.</param>
-    public bool ImportTaxonomy2(string xmlFileName, ref List<string> log, ref List<string> errorLog, string spSite)
+    public bool ImportTaxonomy(string xmlFileName, ref List<string> log, ref List<string> errorLog, string spSite)
     {
       log = new List<string>();
       errorLog = new List<string>();
