@@ -267,9 +267,9 @@ namespace Privolix.SharePoint.Taxomatic.Service
             iTermCount = 0;
             // A fresh session is opened for each exported store.
             session = new TaxonomySession(ctxSite);
-            TermStoreCollection sites = session.TermStores;
+            TermStoreCollection storeCollection = session.TermStores;
             //find the first termstore that matches name or ID
-            locatedStore = sites.FirstOrDefault(s => s.Name == store.Name || s.Id == store.Id);
+            locatedStore = storeCollection.FirstOrDefault(s => s.Name == store.Name || s.Id == store.Id);
             // This exception is caught only by the outer catch, so one missing store ends the
             // import for it and for every store after it.
             if (null == locatedStore)
@@ -402,9 +402,9 @@ namespace Privolix.SharePoint.Taxomatic.Service
           termCount = 0;
           iTermCount = 0;
           session = new TaxonomySession(ctxSite);
-          TermStoreCollection sites = session.TermStores;
+          TermStoreCollection storeCollection = session.TermStores;
           //find the first termstore that matches name or ID
-          locatedStore = sites.FirstOrDefault(s => s.Name == store.Name || s.Id == store.Id);
+          locatedStore = storeCollection.FirstOrDefault(s => s.Name == store.Name || s.Id == store.Id);
           if (null == locatedStore)
           {
             //throw exception and stop processing
@@ -618,10 +618,10 @@ namespace Privolix.SharePoint.Taxomatic.Service
     private void ClearTaxonomy(DTO.TermStore store)
     {
       TaxonomySession session = new TaxonomySession(SPContext.Current.Site);
-      Microsoft.SharePoint.Taxonomy.TermStore name = session.TermStores.FirstOrDefault(s => s.Name == store.Name);
-      if (null != name)
+      Microsoft.SharePoint.Taxonomy.TermStore locatedStore = session.TermStores.FirstOrDefault(s => s.Name == store.Name);
+      if (null != locatedStore)
       {
-        foreach (Microsoft.SharePoint.Taxonomy.Group g in name.Groups)
+        foreach (Microsoft.SharePoint.Taxonomy.Group g in locatedStore.Groups)
         {
           //Delete the termsets
           foreach (Microsoft.SharePoint.Taxonomy.TermSet t in g.TermSets)
@@ -632,7 +632,7 @@ namespace Privolix.SharePoint.Taxomatic.Service
               // System group is kept below.
               if (!(t.Name.Equals("Orphaned Terms") || t.Name.Equals("Keywords")))
               {
-                ClearTaxonomyTerm(name, term);
+                ClearTaxonomyTerm(locatedStore, term);
               }
             }
 
@@ -649,7 +649,7 @@ namespace Privolix.SharePoint.Taxomatic.Service
           }
         }
 
-        name.CommitAll();
+        locatedStore.CommitAll();
       }
     }
 
