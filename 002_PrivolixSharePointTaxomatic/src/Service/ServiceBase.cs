@@ -18,14 +18,14 @@ namespace Privolix.SharePoint.Common
         #region Singleton Access
 
         private static ServiceBase _instance = null;
-        static object _lockObk = new object();
+        static object _lockObj = new object();
         public static ServiceBase Instance
         {
             get
             {
                 // Every read takes the lock, even after the instance exists; this keeps creation
                 // to a single instance.
-                lock (_lockObk)
+                lock (_lockObj)
                 {
                     if (_instance == null)
                     {
