@@ -24,20 +24,20 @@ namespace Privolix.SharePoint.Taxomatic {
         protected override void CreateChildControls()
         {
             //http://msdn.microsoft.com/en-us/library/ee231536.aspx
-            ScriptManager scriptManagerProxy = ScriptManager.GetCurrent(this.Page);
+            ScriptManager scriptManager = ScriptManager.GetCurrent(this.Page);
             // A page may already carry a script manager, and a second one on the same page throws,
             // so one is created only when none exists.
-            if (scriptManagerProxy == null)
+            if (scriptManager == null)
             {
-                scriptManagerProxy = new ScriptManager();
-                scriptManagerProxy.ID = "ScriptManager1";
+                scriptManager = new ScriptManager();
+                scriptManager.ID = "ScriptManager1";
                 // Added at index 0 so the script manager precedes any control that registers
                 // scripts with it.
-                Page.Form.Controls.AddAt(0, scriptManagerProxy);
+                Page.Form.Controls.AddAt(0, scriptManager);
             }
             // Registering the service reference makes ASP.NET AJAX emit a client proxy for the
             // service on this page.
-            scriptManagerProxy.Services.Add(new ServiceReference("~/_vti_bin/Privolix.SharePoint.Taxomatic/TaxomaticService.svc"));
+            scriptManager.Services.Add(new ServiceReference("~/_vti_bin/Privolix.SharePoint.Taxomatic/TaxomaticService.svc"));
 
 
             base.CreateChildControls();
