@@ -184,7 +184,7 @@ namespace Taxomatic.Console
 
         #region Usage
         /// <summary>
-        /// Tkaxomatic usage
+        /// Taxomatic usage
         /// </summary>
         private static void Usage()
         {
@@ -372,7 +372,7 @@ namespace Taxomatic.Console
                 }
 
                 // The term is added before its children are filled in. That works because the
-                // collection holds a reference to the same DTO that line 346 updates.
+                // collection holds a reference to the same DTO that the recursive call below updates.
                 termCollection.Add(currentTerm);
 
                 // Children are only traversed when the Terms collection is not null; an empty
