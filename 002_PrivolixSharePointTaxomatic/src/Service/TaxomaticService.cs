@@ -21,7 +21,6 @@ namespace Privolix.SharePoint.Taxomatic.Service
         /// </summary>
         public string GetTerms()
         {
-            WebServiceRequest request = new WebServiceRequest();
             WebServiceResponse response = new WebServiceResponse();
 
             string strDataContract = string.Empty;
@@ -34,38 +33,35 @@ namespace Privolix.SharePoint.Taxomatic.Service
             {
                 // The context site belongs to the request, so it is not disposed here.
                 SPSite site = SPContext.Current.Site;
+                TaxonomySession session = new TaxonomySession(site);
+                TermStoreCollection termStoreCollection = session.TermStores;
+                foreach (Microsoft.SharePoint.Taxonomy.TermStore termStore in termStoreCollection)
                 {
-                    TaxonomySession session = new TaxonomySession(site);
-                    TermStoreCollection termStoreCollection = session.TermStores;
-                    foreach (Microsoft.SharePoint.Taxonomy.TermStore termStore in termStoreCollection)
+                    termstore = new DTO.TermStore();
+                    termstore.Id = termStore.Id;
+                    termstore.Name = termStore.Name;
+                    foreach (var group in termStore.Groups)
                     {
-                        termstore = new DTO.TermStore();
-                        termstore.Id = termStore.Id;
-                        termstore.Name = termStore.Name;
-                        foreach (var group in termStore.Groups)
+                        grp = new TaxonomyGroup();
+                        grp.Id = group.Id;
+                        grp.Name = group.Name;
+                        foreach (Microsoft.SharePoint.Taxonomy.TermSet ts in group.TermSets)
                         {
-                            grp = new TaxonomyGroup();
-                            grp.Id = group.Id;
-                            grp.Name = group.Name;
-                            foreach (Microsoft.SharePoint.Taxonomy.TermSet ts in group.TermSets)
+                            term_set = new Termset();
+                            term_set.Id = ts.Id;
+                            term_set.Name = ts.Name;
+                            // Each pass assigns the whole traversal of ts.Terms, so a set with
+                            // n top-level terms is traversed n times, and a set with no terms
+                            // keeps its empty list.
+                            foreach (Microsoft.SharePoint.Taxonomy.Term term in ts.Terms)
                             {
-                                term_set = new Termset();
-                                term_set.Id = ts.Id;
-                                term_set.Name = ts.Name;
-                                // Each pass assigns the whole traversal of ts.Terms, so a set with
-                                // n top-level terms is traversed n times, and a set with no terms
-                                // keeps its empty list.
-                                foreach (Microsoft.SharePoint.Taxonomy.Term term in ts.Terms)
-                                {
-                                    term_set.Terms = TraverseTermSet(ts.Terms);
-                                }
-                                grp.Termsets.Add(term_set);
+                                term_set.Terms = TraverseTermSet(ts.Terms);
                             }
-                            termstore.TaxonomyGroups.Add(grp);
+                            grp.Termsets.Add(term_set);
                         }
-                        ListTermstore.Add(termstore);
+                        termstore.TaxonomyGroups.Add(grp);
                     }
-
+                    ListTermstore.Add(termstore);
                 }
                 response.Payload = ListTermstore;
                 response.IsSuccess = true;
