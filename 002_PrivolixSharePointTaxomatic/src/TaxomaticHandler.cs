@@ -141,22 +141,7 @@ namespace Privolix.SharePoint.Taxomatic
                         this.Cache = context;
                         this.WriteCompressedStream(File.ReadAllText(convertedFilePath), "application/csv");
 
-                        // cleanup
-                        try
-                        {
-                            if (File.Exists(tempFile))
-                            {
-                                File.Delete(tempFile);
-                            }
-
-                            if (File.Exists(convertedFilePath))
-                            {
-                                File.Delete(convertedFilePath);
-                            }
-                        }
-                        catch
-                        {
-                        }
+                        // the finally block below deletes both files
                         return;
                     }
                 }
